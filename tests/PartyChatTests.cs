@@ -52,15 +52,17 @@ namespace Multiplayer.Tests
         public void ActiveAndSuppressedFlagsReachTheirThunks()
         {
             var flags = new List<string>();
-            SetPrivateHandler("OnIsPartyChatActiveChanged", new PartyChat.OnIsPartyChatActiveChangedDelegate(b => flags.Add("active " + b)));
-            SetPrivateHandler("OnIsPartyChatSuppressedChanged", new PartyChat.OnIsPartyChatSuppressedChangedDelegate(b =>
+            PartyChat.OnIsPartyChatActiveChangedDelegate active = b => flags.Add("active " + b);
+            PartyChat.OnIsPartyChatSuppressedChangedDelegate suppressed = b =>
             {
                 flags.Add("suppressed " + b);
                 if (!b)
                 {
                     throw new InvalidOperationException("last flag");
                 }
-            }));
+            };
+            PartyChat.OnIsPartyChatActiveChanged += active;
+            PartyChat.OnIsPartyChatSuppressedChanged += suppressed;
             try
             {
                 Stub_SetParty("ann", true);
@@ -68,14 +70,14 @@ namespace Multiplayer.Tests
             }
             finally
             {
-                SetPrivateHandler("OnIsPartyChatActiveChanged", null);
-                SetPrivateHandler("OnIsPartyChatSuppressedChanged", null);
+                PartyChat.OnIsPartyChatActiveChanged -= active;
+                PartyChat.OnIsPartyChatSuppressedChanged -= suppressed;
             }
             Assert.Equal(new[] { "active True", "suppressed True", "active False", "suppressed False" }, flags);
 
             Assert.StartsWith("System.InvalidOperationException: last flag\n", LastLog());
 
-            // Unset, as the game leaves them, the handlers are skipped and nothing more is logged.
+            // Unsubscribed, the handlers are skipped and nothing more is logged.
             Stub_SetParty("bob", true);
             Assert.StartsWith("System.InvalidOperationException: last flag\n", LastLog());
         }
@@ -215,11 +217,6 @@ namespace Multiplayer.Tests
         private static string LastLog()
         {
             return Marshal.PtrToStringUTF8(Stub_LastLog());
-        }
-
-        private static void SetPrivateHandler(string name, Delegate handler)
-        {
-            typeof(PartyChat).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, handler);
         }
     }
 }

@@ -22,11 +22,11 @@ namespace Multiplayer
         // Messy stuff to allow a singleton to event to static methods
         private static PartyChat gInstance;
         /// <summary>
-        /// Private static handlers that the two bool thunks call only when non-null, passing on the
+        /// Static events that the two bool thunks raise only when subscribed, passing on the
         /// raw flag from native code.
         /// </summary>
-        private static OnIsPartyChatActiveChangedDelegate OnIsPartyChatActiveChanged;
-        private static OnIsPartyChatSuppressedChangedDelegate OnIsPartyChatSuppressedChanged;
+        public static event OnIsPartyChatActiveChangedDelegate OnIsPartyChatActiveChanged;
+        public static event OnIsPartyChatSuppressedChangedDelegate OnIsPartyChatSuppressedChanged;
 
         // Delegate and event for OnPartyChatViewChanged
         public delegate void OnPartyChatViewChangedDelegate(PartyChatView payload);
