@@ -90,10 +90,9 @@ namespace Multiplayer
             // native caller. The status code in result is not read here.
             try
             {
-                var payload = lresult;
                 if (PartyChat.OnIsPartyChatActiveChanged != null)
                 {
-                    PartyChat.OnIsPartyChatActiveChanged(payload);
+                    PartyChat.OnIsPartyChatActiveChanged(lresult);
                 }
             }
             catch (System.Exception exception)
@@ -109,10 +108,9 @@ namespace Multiplayer
             // instead.
             try
             {
-                var payload = lresult;
                 if (PartyChat.OnIsPartyChatSuppressedChanged != null)
                 {
-                    PartyChat.OnIsPartyChatSuppressedChanged(payload);
+                    PartyChat.OnIsPartyChatSuppressedChanged(lresult);
                 }
             }
             catch (System.Exception exception)
